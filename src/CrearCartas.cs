@@ -894,7 +894,7 @@ public class CrearCartas : MonoBehaviour {
 							tDestapada++;
 							foreach (var v in l_parc) {
 								// Reuses an idle effect from the pool of max_stars.
-								if (!v.activeSelf || v.GetComponent<Parc_stars>().disponible() ) {
+								if (!v.activeSelf || v.GetComponent<Billboard>().disponible() ) {
 									v.transform.position = elem.transform.position;
 									// Para reniciar animación:
 									v.SetActive (false);

@@ -1,0 +1,38 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The engine's state is static: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Plays the game through the start's scene and commands, with its own PlayerPrefs file.</summary>
+public abstract class Partida
+{
+    protected Escena escena;
+
+    protected Partida() => PlayerPrefs.file = Path.GetTempFileName();
+
+    protected Escena Nueva(params string[] args) => escena = new Escena(args);
+
+    protected void Hacer(params string[] ordenes)
+    {
+        foreach (var orden in ordenes) escena.Ejecutar(orden);
+    }
+
+    protected GameObject[] Cartas => escena.Cartas().ToArray();
+
+    /// <summary>The board's card indices, grouped by picture.</summary>
+    protected int[][] Grupos() => Cartas.Select((c, i) => (c.GetComponent<Carta>().numCarta, i))
+        .GroupBy(p => p.numCarta, p => p.i).Select(g => g.ToArray()).ToArray();
+
+    /// <summary>Touches each card of the group, then waits for the match to resolve.</summary>
+    protected void Acertar(int[] grupo)
+    {
+        foreach (int i in grupo) Hacer("tocar " + i);
+        Hacer("esperar 1");
+    }
+
+    protected static string Texto(GameObject g) => g.GetComponent<Text>().text;
+}
