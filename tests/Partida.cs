@@ -21,6 +21,12 @@ public abstract class Partida
         foreach (var orden in ordenes) escena.Ejecutar(orden);
     }
 
+    /// <summary>Runs frames until the countdown is over and the timer runs.</summary>
+    protected void Empezar()
+    {
+        while (CrearCartas.inicio != -1) Engine.Frame(Escena.Paso);
+    }
+
     protected GameObject[] Cartas => escena.Cartas().ToArray();
 
     /// <summary>The board's card indices, grouped by picture.</summary>
