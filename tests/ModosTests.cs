@@ -26,10 +26,7 @@ public class ModosTests : Partida
         Empezar();
         Jugar("aaa");
         Assert.Equal("¡NIVEL\nCOMPLETADO!\n", Texto(escena.juego.textFase));
-        Hacer("esperar 3");
-        Assert.False(escena.EnMenu);
-        Hacer("esperar 0.5");
-        Assert.True(escena.EnMenu);
+        VuelveAlMenu();
         Engine.Quit();
         Assert.Equal("record=5\nmaxlevel=1\npubli=1\n", File.ReadAllText(PlayerPrefs.file));
     }

@@ -66,10 +66,7 @@ public class NivelesTests : Partida
         Hacer("esperar 10");
         Assert.Equal("¡NUEVO\nRÉCORD!\n2", Texto(escena.juego.textFase));
         Assert.Equal("2", Texto(escena.juego.textRecord));
-        Hacer("esperar 3");
-        Assert.False(escena.EnMenu);
-        Hacer("esperar 0.6");
-        Assert.True(escena.EnMenu);
+        VuelveAlMenu();
         Engine.Quit();
 
         Nueva();

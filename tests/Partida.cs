@@ -40,5 +40,14 @@ public abstract class Partida
         Hacer("esperar 1");
     }
 
+    /// <summary>Asserts that a game that has just ended goes back to the menu 3.5 s later, not before.</summary>
+    protected void VuelveAlMenu()
+    {
+        Hacer("esperar 3");
+        Assert.False(escena.EnMenu);
+        Hacer("esperar 0.6");
+        Assert.True(escena.EnMenu);
+    }
+
     protected static string Texto(GameObject g) => g.GetComponent<Text>().text;
 }
