@@ -161,8 +161,7 @@ public class CrearCartas : MonoBehaviour {
 		if (publicidad > cuentaPubli) {
 			PlayerPrefs.SetInt ("publi", 0);
 		} else {
-			publicidad++;
-			PlayerPrefs.SetInt ("publi", publicidad);
+			PlayerPrefs.SetInt ("publi", publicidad + 1);
 		}
 
 		GameObject adsWrapper = GameObject.Find ("myAdsObject");
