@@ -242,7 +242,6 @@ public record struct Color(float r, float g, float b, float a)
 {
     public static Color yellow => new Color(1, 1, 0, 1);
     public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
-    public static Color red => new Color(1, 0, 0, 1);
 }
 
 public struct Bounds
