@@ -13,10 +13,10 @@ public class Escena
 {
     /// <summary>Seconds a frame.</summary>
     public const float Paso = 0.02f;
-    public const string Ordenes = "órdenes: esperar S | tocar N | escape | seguir | confirmar | salir";
+    const string Ordenes = "órdenes: esperar S | tocar N | escape | seguir | confirmar | salir";
 
     public readonly CrearCartas juego;
-    public readonly GameObject canvas, fondo, cartaPrefab, destelloPrefab;
+    public readonly GameObject canvas, fondo, cartaPrefab;
     readonly Text centro, tiempo, puntos, record, ptos1, ptos2, jug1;
 
     /// <summary>Arguments: --practicar N, --dosj 1, --editor.</summary>
@@ -63,7 +63,7 @@ public class Escena
         carta.faceback = Objeto("faceback", cartaPrefab, 0, -0.6f, 0);
         carta.outline = new Material("contorno");
 
-        destelloPrefab = Objeto("destello", null);
+        var destelloPrefab = Objeto("destello", null);
         var brillo = destelloPrefab.AddComponent<Billboard>();
         destelloPrefab.AddComponent<ParticleSystem>();
         destelloPrefab.AddComponent<Renderer>();
