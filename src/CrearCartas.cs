@@ -473,6 +473,8 @@ public class CrearCartas : MonoBehaviour {
 				textTiempo.SetActive (false);
 				statusGame = 5; // Fin
 				tiempo = 1.5f;
+			} else {
+				finpractica ();
 			}
 		} else if (statusGame != 5 || Input.touchCount > 0 || tiempo < -2) {
 			VolverAlMenu ();

@@ -61,4 +61,15 @@ public class ModosTests : Partida
         Jugar(jugadas);
         Assert.Equal(final, Texto(escena.juego.textFase));
     }
+
+    [Fact]
+    public void LaPartidaDeDosAcabaConGanadorCuandoSeAcabaElTiempo()
+    {
+        Nueva("--dosj", "1");
+        Empezar();
+        Jugar("a");
+        Hacer("esperar 10");
+        Assert.Equal("¡GANADOR\nJUGADOR 1!\n", Texto(escena.juego.textFase));
+        VuelveAlMenu();
+    }
 }
