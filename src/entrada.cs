@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Starts offset by desplazax/desplazay on local axes and slides back at velocidad per second per
-/// axis. Each axis stops within 0.05 of rest.
+/// axis. Each axis stops within 0.05 of rest, or on the frame that it passes rest.
 /// </summary>
 public class entrada : MonoBehaviour {
 
@@ -34,10 +34,10 @@ public class entrada : MonoBehaviour {
 			transform.Translate(new Vector3(muevex*deltaT, muevey*deltaT, 0));
 			desplazax = desplazax + muevex * deltaT;
 			desplazay = desplazay + muevey * deltaT;
-			if (desplazax < 0.05 && desplazax > -0.05) {
+			if ((desplazax < 0.05 && desplazax > -0.05) || desplazax * muevex > 0) {
 				muevex = 0;
 			}
-			if (desplazay < 0.05 && desplazay > -0.05) {
+			if ((desplazay < 0.05 && desplazay > -0.05) || desplazay * muevey > 0) {
 				muevey = 0;
 			}
 		}

@@ -107,6 +107,16 @@ public class EfectosTests : Partida
         Assert.Equal(2, panel.localPosition.y);
         Hacer("esperar 1");
         Assert.InRange(panel.localPosition.y, -0.05f, 0.05f);
+
+        // A step of 0.3 a frame passes rest without landing near it, and stops there.
+        var rapido = new GameObject("rapido");
+        rapido.SetActive(false);
+        var e = rapido.AddComponent<entrada>();
+        e.desplazay = 2;
+        e.velocidad = 15;
+        rapido.SetActive(true);
+        Hacer("esperar 1");
+        Assert.InRange(rapido.transform.localPosition.y, -0.3f, 0);
     }
 
     [Fact]
