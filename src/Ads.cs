@@ -33,11 +33,15 @@ public class Ads : MonoBehaviour
     }
 
     /// <summary>
-    /// Each call replaces the interstitial with a new one; call this ahead of ShowInterstitial to
-    /// give the ad time to load.
+    /// Each call destroys the interstitial and replaces it with a new one; call this ahead of
+    /// ShowInterstitial to give the ad time to load.
     /// </summary>
     public void RequestInterstitial()
     {
+        if (this.interstitial != null)
+        {
+            this.interstitial.Destroy();
+        }
         this.interstitial = new InterstitialAd(adInterstitialUnitId);
         AdRequest request = new AdRequest.Builder().Build();
 

@@ -51,5 +51,7 @@ namespace GoogleMobileAds.Api
         public bool IsLoaded() => loaded;
 
         public void Show() => Console.WriteLine("anuncio: intersticial mostrado");
+
+        public void Destroy() => Console.WriteLine("anuncio: intersticial destruido");
     }
 }

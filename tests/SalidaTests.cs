@@ -52,10 +52,13 @@ public class SalidaTests : Partida
                 var salida = new StringWriter();
                 Console.SetOut(salida);
                 Nueva("--practicar", "1", "--dosj", "1");
+                // A request made before the game's own replaces the one that it loaded.
+                if (partida == 3) GameObject.Find("myAdsObject").GetComponent<Ads>().RequestInterstitial();
                 Empezar();
                 Hacer("escape", "confirmar");
                 Engine.Quit();
-                Assert.Equal(partida == 3, salida.ToString().Contains("anuncio: intersticial cargado"));
+                Assert.Equal(partida == 3, salida.ToString().Contains(
+                    "anuncio: intersticial cargado\nanuncio: intersticial destruido\nanuncio: intersticial cargado\n"));
                 Assert.Equal(partida == 3, salida.ToString().Contains("anuncio: intersticial mostrado\n"));
                 Assert.StartsWith("anuncio: banner cargado\nanuncio: banner oculto\n", salida.ToString());
                 Assert.EndsWith("anuncio: banner destruido\n", salida.ToString());
