@@ -52,7 +52,7 @@ public class SalidaTests : Partida
                 var salida = new StringWriter();
                 Console.SetOut(salida);
                 Nueva("--practicar", "1", "--dosj", "1");
-                // A request made before the game's own replaces the one that it loaded.
+                // A second request, after the one made as the game starts, destroys the ad that that one loaded.
                 if (partida == 3) GameObject.Find("myAdsObject").GetComponent<Ads>().RequestInterstitial();
                 Empezar();
                 Hacer("escape", "confirmar");
