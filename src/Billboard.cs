@@ -11,8 +11,7 @@ public class Billboard : MonoBehaviour
     /// True once the particle system has no live particles and has stopped emitting.
     /// </summary>
     public bool disponible() {
-        bool disp = !psystem.GetComponent<ParticleSystem>().IsAlive();
-        return disp;
+        return !psystem.GetComponent<ParticleSystem>().IsAlive();
     }
 
     /// <summary>
