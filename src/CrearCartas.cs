@@ -49,7 +49,7 @@ public class CrearCartas : MonoBehaviour {
 	private const float minDDestino = 0.05f;
 	private int grupos = 2; 
     Color yellowColor = new Color(1f, 1f, 0f, 1f);
-    Color redColor = new Color(1f, 0f, 0f, 1f);
+    Color redColor = Color.red;
 
     // Cartas:
     private GameObject[] lista;
@@ -387,7 +387,7 @@ public class CrearCartas : MonoBehaviour {
 	/// only while at least one card is active.
 	/// </summary>
 	private Vector3 media() {
-		Vector3 total = new Vector3 (0, 0, 0);
+		Vector3 total = Vector3.zero;
 		float minx = 0, minz = 0, maxx = 0, maxz = 0;
 		bool first = true;
 		foreach (var elem in lista) {

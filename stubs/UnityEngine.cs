@@ -187,6 +187,7 @@ public struct Vector3
 
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
+    public static Vector3 zero => new Vector3(0, 0, 0);
     public static Vector3 down => new Vector3(0, -1, 0);
     public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
 
@@ -240,6 +241,7 @@ public struct Quaternion
 
 public record struct Color(float r, float g, float b, float a)
 {
+    public static Color red => new Color(1, 0, 0, 1);
     public static Color yellow => new Color(1, 1, 0, 1);
     public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
 }
