@@ -209,8 +209,8 @@ public class CrearCartas : MonoBehaviour {
 		// Uses listabk from the escape handler. Cards marked 2 were face up and were covered while
 		// the panel was shown.
 		int i = 0;
-		foreach (var col in listabk) {
-			if (col == 2) {
+		foreach (var estado in listabk) {
+			if (estado == 2) {
 				lista [i].GetComponent<Carta>().Destapar(false);
 			}
 			i++;
@@ -282,10 +282,10 @@ public class CrearCartas : MonoBehaviour {
 		textTiempo.SetActive (false);
 		// Centres the camera on the grid. Example: tx = 3 with sizeFicha = 1 puts cards at x 0, 1,
 		// 2 and the camera at x 1.
-		float tmpx = (tx - 1) * sizeFicha / 2;
-		float tmpy = (tz - 1) * sizeFicha / 2;
-		cam.transform.position = new Vector3(tmpx, cam.transform.position.y, tmpy);
-		CamDestino = new Vector2 (tmpx, tmpy);
+		float centrox = (tx - 1) * sizeFicha / 2;
+		float centroy = (tz - 1) * sizeFicha / 2;
+		cam.transform.position = new Vector3(centrox, cam.transform.position.y, centroy);
+		CamDestino = new Vector2 (centrox, centroy);
 
 		int cuenta = 0;
 		for (int i = 0; i < tx; i++) {
@@ -313,9 +313,9 @@ public class CrearCartas : MonoBehaviour {
 		for (int i = 0; i < totalLista * 2; i++) {
 			int c1 = Random.Range(0, totalLista);
 			int c2 = Random.Range(0, totalLista);
-			Vector3 todos = lista [c1].transform.position;
+			Vector3 posicion = lista [c1].transform.position;
 			lista [c1].transform.position = lista [c2].transform.position;
-			lista [c2].transform.position = todos;
+			lista [c2].transform.position = posicion;
 		}
 
 		exitosSeguidos = 0;
@@ -349,8 +349,8 @@ public class CrearCartas : MonoBehaviour {
 	private void crearGlobos(int cuantos) {
 		if (dosj == 0) {
 			for (int i = 0; i < cuantos; i++) {
-				GameObject buble = Instantiate(globosPrefab);
-				buble.transform.SetParent(canvas.transform, false);
+				GameObject globo = Instantiate(globosPrefab);
+				globo.transform.SetParent(canvas.transform, false);
 			}
 		}
 	}
@@ -366,10 +366,10 @@ public class CrearCartas : MonoBehaviour {
 	/// viewport.
 	/// </summary>
 	private bool isInCamera(GameObject obj, Camera cam) {
-		Bounds objSize = obj.GetComponent<Renderer> ().bounds;
+		Bounds objBounds = obj.GetComponent<Renderer> ().bounds;
 
-		Vector3 min = cam.WorldToViewportPoint (objSize.min);
-		Vector3 max = cam.WorldToViewportPoint (objSize.max);
+		Vector3 min = cam.WorldToViewportPoint (objBounds.min);
+		Vector3 max = cam.WorldToViewportPoint (objBounds.max);
 
 		bool boundVisible = 
 			(min.z > 0.1f &&
@@ -386,8 +386,8 @@ public class CrearCartas : MonoBehaviour {
 	/// Returns the centre of the bounding box of active cards on x/z, not their average. Called
 	/// only while at least one card is active.
 	/// </summary>
-	private Vector3 media() {
-		Vector3 total = Vector3.zero;
+	private Vector3 centroCartas() {
+		Vector3 centro = Vector3.zero;
 		float minx = 0, minz = 0, maxx = 0, maxz = 0;
 		bool first = true;
 		foreach (var elem in lista) {
@@ -414,8 +414,8 @@ public class CrearCartas : MonoBehaviour {
 				}
 			}
 		}
-		total.Set ((maxx + minx)/2, 0, (maxz + minz)/2);
-		return total;
+		centro.Set ((maxx + minx)/2, 0, (maxz + minz)/2);
+		return centro;
 	}
 
 	/// <summary>
@@ -763,9 +763,9 @@ public class CrearCartas : MonoBehaviour {
 					inicio += deltaT;
 					// tiempoShow 4 shows 3, 2, 1, then "¡YA!" during the last second. Example:
 					// inicio 0.5 gives 3.
-					int tmp = (int)(tiempoShow - inicio);
-					if (tmp >= 1) {
-						textCenter.text = tmp.ToString ();
+					int segundos = (int)(tiempoShow - inicio);
+					if (segundos >= 1) {
+						textCenter.text = segundos.ToString ();
 						textCenter.fontSize = 90 + (int)(30 * inicio);
 					} else {
 						textCenter.text = "¡YA!";
@@ -853,9 +853,9 @@ public class CrearCartas : MonoBehaviour {
 						} else {
 							// Se Alejan antes de volver a jugar:
 							estadoCamara = 1;
-							Vector3 ini = media ();
-							CamDestino.x = ini.x;
-							CamDestino.y = ini.z;
+							Vector3 centro = centroCartas ();
+							CamDestino.x = centro.x;
+							CamDestino.y = centro.z;
 							cambioCamDestino = true;
 						}
 					} else {
